@@ -40,6 +40,6 @@ public class ChatBox : BaseUnityPlugin
         _harmony = new Harmony("ChatBox-BelsaTec");
 
         // Applies only the patches declared in Patches.
-        _harmony.PatchAll(typeof(Patches));
+        _harmony.CreateClassProcessor(typeof(Patch.Patches)).Patch();
     }
 }

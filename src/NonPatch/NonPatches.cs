@@ -28,6 +28,7 @@ namespace ChatBox.NonPatch
         internal string MessageTextInserted = "";
         internal PhotonView photonView = null;
         internal static bool isCommand;
+        private static ConfigManager ConfigManager => ChatBox.ConfigManager;
 
         //Private/internal setup
         private void Awake()
@@ -63,7 +64,7 @@ namespace ChatBox.NonPatch
                 for (int j = 0; j < patches[i].Owners.Count; j++)
                 {
                     if (patches[i] == null) return;
-                    HarmonyLib.Harmony.UnpatchID(patches[i].Owners[j]);
+                    new HarmonyLib.Harmony(patches[i].Owners[j]).UnpatchAll(patches[i].Owners[j]);
                 }
             }
         }
