@@ -28,6 +28,7 @@ namespace ChatBox.NonPatch
         internal string MessageTextInserted = "";
         internal PhotonView photonView = null;
         internal static bool isCommand;
+        // The plug-in's settings: in this namespace the bare name would find the type ConfigManager.
         private static ConfigManager ConfigManager => ChatBox.ConfigManager;
 
         //Private/internal setup
