@@ -26,9 +26,9 @@ public static class Host
         new GameObject("MetaManager").AddComponent<MetaManager>();
         return players.Select((player, i) =>
         {
-            var avatar = new GameObject("PlayerAvatar").AddComponent<PhotonView>();
-            avatar.Controller = player;
-            var playerAvatar = avatar.gameObject.AddComponent<PlayerAvatar>();
+            var view = new GameObject("PlayerAvatar").AddComponent<PhotonView>();
+            view.Controller = player;
+            var playerAvatar = view.gameObject.AddComponent<PlayerAvatar>();
             playerAvatar.playerCosmetics.colorsEquipped[5] = i % MetaManager.instance.colorsUIOrder.Count;
             return playerAvatar;
         }).ToArray();

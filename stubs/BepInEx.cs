@@ -145,7 +145,6 @@ namespace BepInEx.Configuration
     public class ConfigFile
     {
         private readonly List<ConfigEntryBase> entries = new();
-        private readonly object saveLock = new();
 
         public string ConfigFilePath { get; }
 
@@ -178,9 +177,6 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
         {
             var definition = new ConfigDefinition(section, key);
-            if (entries.Find(e => e.Definition == definition) is ConfigEntry<T> existing)
-                return existing;
-
             var entry = new ConfigEntry<T>(this, definition, defaultValue, configDescription);
             if (OrphanedEntries.Remove(definition, out var text))
                 entry.Load(text);
@@ -204,11 +200,8 @@ namespace BepInEx.Configuration
                 }
             }
 
-            lock (saveLock)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
-                File.WriteAllText(ConfigFilePath, text.ToString());
-            }
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
+            File.WriteAllText(ConfigFilePath, text.ToString());
         }
 
         private static string Format(object value) => Convert.ToString(value, CultureInfo.InvariantCulture);

@@ -16,8 +16,6 @@ namespace Photon.Realtime
         {
             NickName = nickName;
         }
-
-        public override string ToString() => NickName;
     }
 }
 

@@ -126,11 +126,8 @@ namespace UnityEngine
         /// <summary>Runs the routine to its next yield, and goes on once what it yielded has passed.</summary>
         internal void Step()
         {
-            lock (this)
-            {
-                if (stopped || !routine.MoveNext())
-                    return;
-            }
+            if (stopped || !routine.MoveNext())
+                return;
             var wait = routine.Current is WaitForSeconds w ? w.seconds : 0f;
             Task.Delay(TimeSpan.FromSeconds(wait)).ContinueWith(_ => Step());
         }
@@ -162,8 +159,6 @@ namespace UnityEngine
             float dx = a.x - b.x, dy = a.y - b.y, dz = a.z - b.z;
             return MathF.Sqrt(dx * dx + dy * dy + dz * dz);
         }
-
-        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
     public struct Color

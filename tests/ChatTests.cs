@@ -54,9 +54,6 @@ public class ChatTests : GameTest
         Assert.Equal(0.9f, Host.ChatText.color.a);
         Thread.Sleep(1000);
         Assert.Equal(0.05f, Host.ChatText.color.a);
-
-        Game.Config.startAlpha.ResetToDefault();
-        Game.Config.lateTargetAlpha.ResetToDefault();
     }
 
     [Fact]

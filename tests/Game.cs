@@ -53,6 +53,8 @@ internal static class Game
     {
         Config.EnableConfiguration.Value = true;
         Config.fadeDelay.Value = 0f;
+        Config.startAlpha.ResetToDefault();
+        Config.lateTargetAlpha.ResetToDefault();
         Config.proximityChat.ResetToDefault();
         Config.proximityRange.ResetToDefault();
         Config.outOfRangeMessage.ResetToDefault();
