@@ -1,4 +1,3 @@
-using System;
 using System.Threading;
 using ChatBox.NonPatch;
 using Xunit;
@@ -44,8 +43,6 @@ public class ChatTests : GameTest
     [Fact]
     public void ChatBox_ShowsAtBeforeFadeVisibility_ThenFadesAfterFadeDelay()
     {
-        // Fades started at the level's start wait the default 4 s; let them pass first.
-        Thread.Sleep(TimeSpan.FromSeconds(Math.Max(0, 4.5 - Game.Started.Elapsed.TotalSeconds)));
         Game.Config.fadeDelay.Value = 0.4f;
         Game.Config.startAlpha.Value = 0.9f;
         Game.Config.lateTargetAlpha.Value = 0.05f;
@@ -78,10 +75,14 @@ public class ChatTests : GameTest
     }
 
     [Fact]
-    public void DeadSender_IsStruckThrough_AndADeadLocalPlayerIsBlockedWhenSet()
+    public void DeadSender_IsStruckThrough_UnlessOutOfRange_AndADeadLocalPlayerIsBlockedWhenSet()
     {
         Game.From(1, "boo", dead: true);
         Assert.Contains("<color=#00ff00><s> Bob </color></s>: <color=white>  boo </color>", Game.Text);
+        Game.Config.proximityChat.Value = true;
+        Game.Avatars[1].clientPosition = new UnityEngine.Vector3(30, 0, 0);
+        Game.From(1, "far boo", dead: true);
+        Assert.DoesNotContain("far boo", Game.Text);
 
         Game.Avatars[0].deadSet = true;
         Game.Config.deadPlayerTransmitBlock.Value = true;

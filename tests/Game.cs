@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using ChatBox;
 using ChatBox.NonPatch;
@@ -16,7 +15,6 @@ namespace ChatBox.Tests;
 internal static class Game
 {
     internal static readonly StringWriter Log = new();
-    internal static readonly Stopwatch Started = Stopwatch.StartNew();
     internal static readonly string ConfigPath = Path.GetFullPath("BepInEx/config/ChatBox-BelsaTec.cfg");
     internal static readonly PlayerAvatar[] Avatars;
     internal static int Registrations;

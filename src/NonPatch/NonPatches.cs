@@ -231,7 +231,7 @@ namespace ChatBox.NonPatch
             {
                 Instance.AddChatMessageDead(message, playerHexColor, playerName);
             }
-            else if (!ConfigManager.deadPlayerTransmitBlock.Value && dead)
+            else if (!ConfigManager.deadPlayerTransmitBlock.Value && dead && !ConfigManager.proximityChat.Value)
             {
                 Instance.AddChatMessageDead(message, playerHexColor, playerName);
             }
@@ -254,7 +254,7 @@ namespace ChatBox.NonPatch
             Dictionary<string, PlayerAvatar> nameDictionary = new Dictionary<string, PlayerAvatar>();
             for (int i = 0; GameDirector.instance.PlayerList.Count > i; i++)
             {
-                nameDictionary.Add(GameDirector.instance.PlayerList[i].playerName, GameDirector.instance.PlayerList[i]);
+                nameDictionary[GameDirector.instance.PlayerList[i].playerName] = GameDirector.instance.PlayerList[i];
             }
             return nameDictionary;
         }
@@ -327,8 +327,6 @@ namespace ChatBox.NonPatch
             string requestedPlayerIndex = data[0];
             if (toItterateAsList.Remove(data[0]))
             {
-                toItterateAsList.Remove(data[0]);
-                toItterateAsList.Remove(data[0]);
                 toItterate = toItterateAsList.ToArray();
                 for (int i = 0; toItterate.Length > i; i++)
                 {
@@ -463,9 +461,12 @@ namespace ChatBox.NonPatch
             }
         }
 
+        private Coroutine coroutine;
+
         public void FadeChatTarget(TextMeshProUGUI target, float fadeDelay = 2f, float startAlpha = 1f, float lateTargetAlpha = 0.2f)
         {
-            var coroutine = StartCoroutine(IFadeChat(target, fadeDelay, lateTargetAlpha));
+            if (coroutine != null) StopCoroutine(coroutine);
+            coroutine = StartCoroutine(IFadeChat(target, fadeDelay, lateTargetAlpha));
             if (fadeDelay == 0f && startAlpha == lateTargetAlpha)
             {
                 target.color = new Color(1f, 1f, 1f, lateTargetAlpha);
