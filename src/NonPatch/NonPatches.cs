@@ -324,7 +324,7 @@ namespace ChatBox.NonPatch
                 Instance.AddChatMessageSystem("Message content missing!", XColor.ToHexString(Color.red), "System");
                 return;
             }
-            string requestedPlayerIndex = data[0];
+            string requestedPlayerCode = data[0];
             if (toItterateAsList.Remove(data[0]))
             {
                 toItterate = toItterateAsList.ToArray();
@@ -334,15 +334,15 @@ namespace ChatBox.NonPatch
                 }
                 dataFormatted = sb.ToString();
             }
-            string recourse = Instance.GetLobbyPlayerNameSafe(Instance.ConvertPlayerIdToIndex(requestedPlayerIndex));
+            string targetName = Instance.GetLobbyPlayerNameSafe(Instance.ConvertPlayerIdToIndex(requestedPlayerCode));
             var peername = Instance.GetLobbyPlayerNameSafe(0);
             var localPlayerHexColour = Instance.GetLocalPlayerColorSafe();
-            if (recourse.IsNullOrWhiteSpace())
+            if (targetName.IsNullOrWhiteSpace())
             {
                 Instance.AddChatMessageSystem("Invalid command syntax!", XColor.ToHexString(Color.red), "System");
                 return;
             }
-            else if (Instance.GetLobbyPlayerObjSafe(Instance.ConvertPlayerIdToIndex(requestedPlayerIndex)) == null)
+            else if (Instance.GetLobbyPlayerObjSafe(Instance.ConvertPlayerIdToIndex(requestedPlayerCode)) == null)
             {
                 Instance.AddChatMessageSystem("Invalid player code!", XColor.ToHexString(Color.red), "System");
                 return;
@@ -354,21 +354,21 @@ namespace ChatBox.NonPatch
                     Instance.AddChatMessageSystem("<transmit failed> \n <color=red>Comms array offline!</color>", "FF0000", "System");
                     return;
                 }
-                else if (!ConfigManager.deadPlayerTransmitBlock.Value && SemiFunc.PlayerAvatarLocal().deadSet && ConfigManager.proximityChat.Value && !Instance.CheckDistanceOnNetworkCall(recourse))
+                else if (!ConfigManager.deadPlayerTransmitBlock.Value && SemiFunc.PlayerAvatarLocal().deadSet && ConfigManager.proximityChat.Value && !Instance.CheckDistanceOnNetworkCall(targetName))
                 {
                     Instance.AddChatMessageSystem("<transmit failed> \n <color=red>SemiBot out of range!</color>", "ff0000", "Unknown");
                     return;
                 }
                 else if (!ConfigManager.deadPlayerTransmitBlock.Value && SemiFunc.PlayerAvatarLocal().deadSet)
                 {
-                    Instance.photonView.RPC("DoWhisperRpc", Instance.GetLobbyPlayerObjSafe(Instance.ConvertPlayerIdToIndex(requestedPlayerIndex)), dataFormatted, localPlayerHexColour, peername, recourse);
-                    Instance.AddChatMessageSystem("Sent whisper to " + Instance.GetLobbyPlayerNameSafe(Instance.ConvertPlayerIdToIndex(requestedPlayerIndex)) + " => " + dataFormatted, XColor.ToHexString(Color.red), "System");
+                    Instance.photonView.RPC("DoWhisperRpc", Instance.GetLobbyPlayerObjSafe(Instance.ConvertPlayerIdToIndex(requestedPlayerCode)), dataFormatted, localPlayerHexColour, peername, targetName);
+                    Instance.AddChatMessageSystem("Sent whisper to " + Instance.GetLobbyPlayerNameSafe(Instance.ConvertPlayerIdToIndex(requestedPlayerCode)) + " => " + dataFormatted, XColor.ToHexString(Color.red), "System");
                     return;
                 }
                 else
                 {
-                    Instance.photonView.RPC("DoWhisperRpc", Instance.GetLobbyPlayerObjSafe(Instance.ConvertPlayerIdToIndex(requestedPlayerIndex)), dataFormatted, localPlayerHexColour, peername, recourse);
-                    Instance.AddChatMessageSystem("Sent whisper to " + Instance.GetLobbyPlayerNameSafe(Instance.ConvertPlayerIdToIndex(requestedPlayerIndex)) + " => " + dataFormatted, XColor.ToHexString(Color.red), "System");
+                    Instance.photonView.RPC("DoWhisperRpc", Instance.GetLobbyPlayerObjSafe(Instance.ConvertPlayerIdToIndex(requestedPlayerCode)), dataFormatted, localPlayerHexColour, peername, targetName);
+                    Instance.AddChatMessageSystem("Sent whisper to " + Instance.GetLobbyPlayerNameSafe(Instance.ConvertPlayerIdToIndex(requestedPlayerCode)) + " => " + dataFormatted, XColor.ToHexString(Color.red), "System");
                     return;
                 }
             }
