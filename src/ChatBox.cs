@@ -32,12 +32,12 @@ public class ChatBox : BaseUnityPlugin
             Instance = this;
         }
 
-        logger = BepInEx.Logging.Logger.CreateLogSource("ChatBox-BelsaTec");
+        logger = BepInEx.Logging.Logger.CreateLogSource(PluginInfo.Guid);
         logger.LogInfo("ChatBox-BelsaTec loaded");
 
         ConfigManager = new();
 
-        _harmony = new Harmony("ChatBox-BelsaTec");
+        _harmony = new Harmony(PluginInfo.Guid);
 
         // Applies only the patches declared in Patches.
         _harmony.CreateClassProcessor(typeof(Patch.Patches)).Patch();
