@@ -60,6 +60,6 @@ internal class ExtendedConfigEntry<T>
     public void ResetToDefault()
     {
         // Writes the entry directly rather than through SetValue.
-        ConfigEntry.Value = (T)ConfigEntry.DefaultValue;
+        ConfigEntry.Value = DefaultValue;
     }
 }

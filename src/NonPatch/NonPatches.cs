@@ -437,16 +437,14 @@ namespace ChatBox.NonPatch
 
         internal string GetPlayerCodes()
         {
-            string dataFormatted = string.Empty;
-            var sb = new StringBuilder(dataFormatted);
+            var sb = new StringBuilder();
             sb.Append("\n'@player1' -> " + GetLobbyPlayerNameSafe(0) + "\n");
             sb.Append("'@player2' -> " + GetLobbyPlayerNameSafe(1) + "\n");
             sb.Append("'@player3' -> " + GetLobbyPlayerNameSafe(2) + "\n");
             sb.Append("'@player4' -> " + GetLobbyPlayerNameSafe(3) + "\n");
             sb.Append("'@player5' -> " + GetLobbyPlayerNameSafe(4) + "\n");
             sb.Append("'@player6' -> " + GetLobbyPlayerNameSafe(5));
-            dataFormatted = sb.ToString();
-            return dataFormatted;
+            return sb.ToString();
         }
 
         internal Color GetLobbyPlayerColorSafe(int index)
