@@ -1,11 +1,11 @@
 // Stand-in for the Unity engine (UnityEngine, TextMeshPro, Unity.VisualScripting): only the members
 // that the plug-in calls, so that it runs outside the engine. Components start when added, and a
-// coroutine's WaitForSeconds waits in real time on a timer.
+// coroutine's WaitForSeconds waits in real time on a thread of its own.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Threading.Tasks;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -129,7 +129,8 @@ namespace UnityEngine
             if (stopped || !routine.MoveNext())
                 return;
             var wait = routine.Current is WaitForSeconds w ? w.seconds : 0f;
-            Task.Delay(TimeSpan.FromSeconds(wait)).ContinueWith(_ => Step());
+            // Its own thread, so that a busy thread pool can't hold a fade back.
+            new Thread(() => { Thread.Sleep(TimeSpan.FromSeconds(wait)); Step(); }) { IsBackground = true }.Start();
         }
     }
 
